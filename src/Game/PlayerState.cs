@@ -6,7 +6,6 @@ using Miko2.Win32Demo.Game;
 using Miko2.Game.Level;
 using Miko2.Util;
 using Miko2.Core;
-using Miko2.Core.Sound;
 
 namespace Miko2.Game
 {

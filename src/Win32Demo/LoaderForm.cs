@@ -48,9 +48,9 @@ namespace Miko2.Win32Demo
 
             this.UpdateUILanguage();
 
-            // Unknown means the user has not been asked yet. The answer is saved, so the question
+            // NotSet means the user has not been asked yet. The answer is saved, so the question
             // is asked only once.
-            if( settings.Updates == Settings.UpdatesType.Unknown )
+            if( settings.Updates == Settings.UpdatesType.NotSet )
             {
                 // Ask the user if they want to enable updates or not.
                 if( settings.Language != UILanguage.Japanese )

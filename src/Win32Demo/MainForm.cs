@@ -2,7 +2,6 @@ using SharpDX.Windows;
 using SharpDX.Direct3D9;
 using SharpDX.DirectInput;
 
-using Miko2.Win32Demo.Rendering;
 using Miko2.Interfaces;
 using Miko2.Win32Demo.Input;
 using Miko2.Core.Texture;
@@ -11,7 +10,6 @@ using Miko2.Win32Demo.Game;
 using SharpDX;
 using Miko2.Core;
 using Miko2.Core.Audio;
-using Miko2.Core.Sound;
 
 namespace Miko2.Win32Demo
 {

@@ -59,6 +59,7 @@ namespace Miko2.Core.Performance
         /// <param name="name">The name of the measurement.</param>
         public static void StartMeasurement(string name)
         {
+            instance.StartMeasurementInternal(name);
         }
 
         /// <summary>
@@ -67,6 +68,7 @@ namespace Miko2.Core.Performance
         /// <param name="name">The name of the measurement.</param>
         public static void EndMeasurement(string name)
         {
+            instance.EndMeasurementInternal(name);
         }
 
         /// <summary>

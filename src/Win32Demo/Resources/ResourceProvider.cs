@@ -4,8 +4,6 @@ namespace Miko2.Win32Demo.Resources
     using System.IO.Compression;
     using Miko2.Core;
     using Miko2.Core.Audio;
-    using Miko2.Core.Resources;
-    using Miko2.Core.Text;
     using Miko2.Core.Texture;
     using Miko2.Interfaces;
     using Miko2.Win32Demo.Game;
