@@ -128,7 +128,7 @@ namespace Miko2.Game.Level {
                         Frames.Add(newFrame);
                     }
                     newFrames.Clear();
-                    while (currentTail < baseFrameNumber) {
+                    while (currentTail < baseFrameNumber && currentTail < Frames.Count) {
                         oldFrames.Add(Frames[currentTail]);
                         Frames[currentTail] = null;
                         currentTail++;
