@@ -93,6 +93,52 @@ namespace Miko2.Win32Demo.Resources
         }
 
         /// <summary>
+        /// Creates a new, empty resource list, to be filled with <see cref="AddEntry"/> and saved.
+        /// </summary>
+        /// <returns>The resource list.</returns>
+        public static ResourceList Create()
+        {
+            return new ResourceList();
+        }
+
+        /// <summary>
+        /// Adds a new entry, with its own random key and IV.
+        /// </summary>
+        /// <param name="entryName">The requested path of the entry.</param>
+        /// <param name="translatedFileName">The file name the entry is written to.</param>
+        /// <param name="fileSize">The plain size of the entry.</param>
+        public void AddEntry(string entryName, string translatedFileName, int fileSize)
+        {
+            ResourceEntry entry = new ResourceEntry(translatedFileName);
+            entry.FileSize = fileSize;
+            this.resources.Add(entryName, entry);
+        }
+
+        /// <summary>
+        /// Saves the list in the format that <see cref="Create(Stream)"/> reads, under the master key.
+        /// </summary>
+        /// <param name="stream">The list file's stream; it is closed afterwards.</param>
+        public void Save(Stream stream)
+        {
+            Algorithm.Padding = PaddingMode.PKCS7;
+            using (CryptoStream cryptoStream = new CryptoStream(stream, Algorithm.CreateEncryptor(masterKey, masterIV), CryptoStreamMode.Write))
+            {
+                using (BinaryWriter writer = new BinaryWriter(cryptoStream, Encoding.UTF8))
+                {
+                    writer.Write((ushort)this.resources.Count);
+                    foreach (KeyValuePair<string, ResourceEntry> pair in this.resources)
+                    {
+                        writer.Write(pair.Key);
+                        writer.Write(pair.Value.TranslatedFileName);
+                        writer.Write(pair.Value.Key);
+                        writer.Write(pair.Value.IV);
+                        writer.Write(pair.Value.FileSize);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Wraps a stream into a decryption stream for an entry.
         /// </summary>
         /// <param name="entryName">The entry name to generate a decryption stream for.</param>
