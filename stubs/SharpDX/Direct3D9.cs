@@ -54,8 +54,14 @@ namespace SharpDX.Direct3D9
 
     public static class ResultCode
     {
-        public static readonly Result DeviceLost = new Result(unchecked((int)0x88760868));
-        public static readonly Result DeviceNotReset = new Result(unchecked((int)0x88760869));
+        // Registered, so SharpDXException finds their descriptions instead of asking Windows.
+        public static readonly ResultDescriptor DeviceLost = new ResultDescriptor(unchecked((int)0x88760868), "Direct3D9", "D3DERR_DEVICELOST", "DeviceLost", "The device has been lost.");
+        public static readonly ResultDescriptor DeviceNotReset = new ResultDescriptor(unchecked((int)0x88760869), "Direct3D9", "D3DERR_DEVICENOTRESET", "DeviceNotReset", "The device can be reset.");
+
+        static ResultCode()
+        {
+            ResultDescriptor.RegisterProvider(typeof(ResultCode));
+        }
     }
 
     public class DisplayMode
