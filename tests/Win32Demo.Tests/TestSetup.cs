@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Microsoft.Win32;
 using Xunit;
 
@@ -9,17 +7,10 @@ using Xunit;
 namespace Win32Demo.Tests
 {
     /// <summary>
-    /// Points Mono's registry at a fresh temporary folder before anything reads it, and empties
-    /// the program's key.
+    /// Empties the program's registry key (test.runsettings gives the tests a registry of their own).
     /// </summary>
     public static class TestRegistry
     {
-        static TestRegistry()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "win32demo-registry-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", folder);
-        }
-
         public static void Clear()
         {
             Registry.CurrentUser.DeleteSubKeyTree("Software\\taltalin\\miko2demo", false);

@@ -16,7 +16,7 @@ namespace Win32Demo.Tests
         [InlineData("stereo_half_s.ogg", 2, 22050)]
         public void OggDecoderGivesInterleaved16BitPcm(string file, int channels, int samples)
         {
-            var pcm = OggDecoder.Decode(File.ReadAllBytes(Path.Combine("Data", file)), out int decodedChannels);
+            var pcm = OggDecoder.Decode(File.ReadAllBytes(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", file)), out int decodedChannels);
 
             Assert.Equal(channels, decodedChannels);
             Assert.Equal(samples * 2 * channels, pcm.Length);
