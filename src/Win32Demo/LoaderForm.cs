@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -174,7 +175,7 @@ namespace Miko2.Win32Demo
                 }
                 this.updateChecked = true;
 
-                var request = (HttpWebRequest) WebRequest.Create( "https://www.games-vendor.example/api/miko2_update.php?version=1.04_demo" );
+                var request = (HttpWebRequest) WebRequest.Create( ConfigurationManager.AppSettings["UpdateAddress"] );
 
                 request.Method = "get";
 
