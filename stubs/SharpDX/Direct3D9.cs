@@ -133,8 +133,6 @@ namespace SharpDX.Direct3D9
 
         public VertexDeclaration VertexDeclaration { get; set; }
 
-        public int PrimitivesDrawn { get; private set; }
-
         private bool Minimized
         {
             get { return Control.FromHandle(window) is Form form && form.WindowState == FormWindowState.Minimized; }
@@ -174,10 +172,7 @@ namespace SharpDX.Direct3D9
 
         public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes, int stride) { }
 
-        public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount)
-        {
-            PrimitivesDrawn += primitiveCount;
-        }
+        public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount) { }
 
         public void Dispose() { }
     }
