@@ -114,6 +114,13 @@ namespace Win32Demo.Tests
             RunUntil(() => Tag == next);
         }
 
+        /// <summary>Waits for the title, then goes on to the main menu.</summary>
+        public void ToMainMenu()
+        {
+            RunUntil(() => Tag.StartsWith("title"));
+            Step(Tag, Keys.Return, "m_start");
+        }
+
         /// <summary>Waits until the menu rests in the given section, its events run.</summary>
         public void At(string tag)
         {

@@ -75,8 +75,7 @@ namespace Win32Demo.Tests
         {
             using (var game = new Game())
             {
-                game.RunUntil(() => game.Tag.StartsWith("title"));
-                game.Step(game.Tag, Keys.Return, "m_start");
+                game.ToMainMenu();
                 game.Step("m_start", Keys.Right, "m_practice");
                 game.Step("m_practice", Keys.Right, "m_music");
                 game.Step("m_music", Keys.Return, "mu_1");

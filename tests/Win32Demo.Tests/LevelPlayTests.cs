@@ -18,8 +18,7 @@ namespace Win32Demo.Tests
 
         private static void StartLevel(Game game)
         {
-            game.RunUntil(() => game.Tag.StartsWith("title"));
-            game.Step(game.Tag, Keys.Return, "m_start");
+            game.ToMainMenu();
             game.Step("m_start", Keys.Return, "g_start");
             game.RunUntil(() => game.State.DisplayLevel);
         }
@@ -29,8 +28,7 @@ namespace Win32Demo.Tests
         {
             using (var game = new Game())
             {
-                game.RunUntil(() => game.Tag.StartsWith("title"));
-                game.Step(game.Tag, Keys.Return, "m_start");
+                game.ToMainMenu();
                 game.Step("m_start", Keys.Right, "m_practice");
                 game.Step("m_practice", Keys.Return, "p_1");
                 game.At("p_1");
