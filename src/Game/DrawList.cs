@@ -124,12 +124,11 @@ namespace Miko2.Game
 
             var width = sourceRectangle.Width * scaling.Width;
             var height = sourceRectangle.Height * scaling.Height;
-            // Blend is packed as 0xAARRGGBB. Dividing by 256 maps 0xFF to 255 / 256, about 0.996,
-            // never exactly 1.
-            var a = ((blend >> 24) & 0xFF) / 256.0f;
-            var r = ((blend >> 16) & 0xFF) / 256.0f;
-            var g = ((blend >> 8) & 0xFF) / 256.0f;
-            var b = ((blend >> 0) & 0xFF) / 256.0f;
+            // Blend is packed as 0xAARRGGBB. Dividing by 255 maps 0xFF to exactly 1.
+            var a = ((blend >> 24) & 0xFF) / 255.0f;
+            var r = ((blend >> 16) & 0xFF) / 255.0f;
+            var g = ((blend >> 8) & 0xFF) / 255.0f;
+            var b = ((blend >> 0) & 0xFF) / 255.0f;
 
             // Offsets form a unit square centered on position. First triangle: corners 0, 1, 2.
             dent.Vertices[0] = -0.5f;

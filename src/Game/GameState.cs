@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Miko2.Core;
 using Miko2.Core.Font;
 using Miko2.Core.Texture;
@@ -693,19 +694,19 @@ namespace Miko2.Game
                         QueuedForPlaySFX.Add(subparts[0]);
                         break;
                     case "load_background":
-                        // The background reloads only on a new name; the pause and hold happen
-                        // either way. The reload goes through loadingBackgroundAsync and
-                        // FinishLoadingBackground, whose MergeAll lets Update resume both
-                        // timelines.
+                        // The background reloads only on a new name, and only then does the menu
+                        // pause and hold; the background already loaded lets the menu go on. The
+                        // reload goes through loadingBackgroundAsync and FinishLoadingBackground,
+                        // whose MergeAll lets Update resume both timelines.
                         if (CurrentBackgroundName != subparts[0])
                         {
                             CurrentBackgroundName = subparts[0];
                             ResetBackground(true);
                             loadingBackground = true;
+                            MenuTimingProvider.Pause();
+                            jumpToFrameNumber = eventData.Frame;
+                            continueUpdate = false;
                         }
-                        MenuTimingProvider.Pause();
-                        jumpToFrameNumber = eventData.Frame;
-                        continueUpdate = false;
                         break;
                     case "load_level":
                         // ResetLevel(true) loads the level and merges resources at once. The menu
@@ -841,8 +842,7 @@ namespace Miko2.Game
                         }
                         else
                         {
-                            // float.Parse uses the current culture.
-                            VoicePauseTimeout = float.Parse(param);
+                            VoicePauseTimeout = float.Parse(param, CultureInfo.InvariantCulture);
                         }
                         LevelTimingProvider.Pause();
                         jumpToFrameNumber = eventData.Frame;

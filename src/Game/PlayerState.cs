@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Miko2.Interfaces;
 using Miko2.Win32Demo.Game;
@@ -66,13 +67,13 @@ namespace Miko2.Game
 
         /// <summary>
         /// Expects at least two space-separated numbers: frames per beat first, then the start
-        /// value. float.Parse uses the current culture, and fewer than two parts throws.
+        /// frame. Both are read with the invariant culture, and fewer than two parts throws.
         /// </summary>
         public void SetRhythm(string rhythmString)
         {
             var split = rhythmString.Split(" ".ToCharArray());
-            rhythmFPB = float.Parse(split[0]);
-            rhythmStart = float.Parse(split[1]);
+            rhythmFPB = float.Parse(split[0], CultureInfo.InvariantCulture);
+            rhythmStart = float.Parse(split[1], CultureInfo.InvariantCulture);
         }
 
         private static readonly float BaseScoreKaede = 14f;
@@ -540,9 +541,9 @@ namespace Miko2.Game
             {
                 moved = false;
 
-                // Beat phase from 0 to 1, counted from frame 0; frame 1500 at 1000 frames per beat
-                // gives 0.5.
-                var regularRhythm = (levelFrame % rhythmFPB) / rhythmFPB;
+                // Beat phase from 0 to 1, counted from the start frame; frame 1500 at 1000 frames
+                // per beat from start 0 gives 0.5, from start 500 gives 0.
+                var regularRhythm = ((levelFrame - rhythmStart) % rhythmFPB + rhythmFPB) % rhythmFPB / rhythmFPB;
 
                 float baseScore = 0f;
 

@@ -31,8 +31,8 @@ namespace Win32Demo.Tests
             var sprite = list.DrawEntries[0];
             Assert.Equal(9, sprite.TextureID);
             Assert.Equal(16f, sprite.Vertices[7]);
-            Assert.Equal(255 / 256f, sprite.Vertices[9]);
-            Assert.Equal(0.5f, sprite.Vertices[12]);
+            Assert.Equal(1f, sprite.Vertices[9]);
+            Assert.Equal(128 / 255f, sprite.Vertices[12]);
             Assert.Equal(1, list.DrawEntries[1].TextureID);
             DrawList.FreeDrawEntries();
         }

@@ -26,6 +26,7 @@ namespace Win32Demo.Tests
         [Fact]
         public void ALevelIsPlayedAndClearedThenItsPracticeItemOpens()
         {
+            using (new CommaCulture())
             using (var game = new Game())
             {
                 game.ToMainMenu();
@@ -49,13 +50,16 @@ namespace Win32Demo.Tests
 
                 var frames = new HashSet<int>();
                 var rainPlayed = false;
+                var longestPause = 0f;
                 game.RunUntil(() => game.Tag == "g_clear", 60, () =>
                 {
                     if (game.State.CurrentLevel != null)
                         frames.Add(LevelFrame(game));
                     rainPlayed |= (game.Manager.CurrentResources["BGFX/rain"] as AudioStream).Data != null;
+                    longestPause = System.Math.Max(longestPause, game.State.VoicePauseTimeout);
                 });
                 Assert.True(rainPlayed);
+                Assert.InRange(longestPause, 0.1f, 0.5f);
                 Assert.DoesNotContain(frames, f => f > 1205 && f < 1255);
                 Assert.Equal(4, game.State.PlayerState.Lives);
                 Assert.True(game.State.PlayerState.Position.X < 0);

@@ -47,6 +47,17 @@ namespace Win32Demo.Tests
         }
 
         [Fact]
+        public void TextReadersReadDecimalsAlikeUnderACommaCulture()
+        {
+            using (new CommaCulture())
+            {
+                Assert.Equal(new[] { -0.3f, 0f, 0.3f }, ReadText().Header.Rails);
+                var texture = TextureDataTextReader.FromStream(new MemoryStream(Encoding.UTF8.GetBytes("filedef comma_t.png 256 128\ntype obj_comma\nanimation idle\nfile comma_t.png\nrect 0.5 0 63.5 32\n")));
+                Assert.Equal(63.5f, texture.Objects[TextureInfo.GetObjectID("obj_comma")].Animations[TextureInfo.GetAnimationID("idle")].Frames[0].Width);
+            }
+        }
+
+        [Fact]
         public void TextReaderRejectsAMalformedNumber()
         {
             var broken = Level.Replace("\n3\n-0.3", "\nthree\n-0.3");

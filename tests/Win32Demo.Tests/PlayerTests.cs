@@ -98,6 +98,27 @@ namespace Win32Demo.Tests
         }
 
         [Fact]
+        public void TheBeatCountsFromTheRhythmsStartFrame()
+        {
+            PlayerState.ResetScore();
+            var input = new Input();
+            var p = new PlayerState("kaede", new List<float> { -0.3f, 0f, 0.3f }, 1, 0, false);
+            p.Revive();
+            p.Update(0, input, None);
+            p.Update(100, input, None);
+            p.MovementEnabled = true;
+            using (new CommaCulture())
+                p.SetRhythm("60 10.0");
+
+            // Frame 130 lies on a beat that starts at frame 10, where kaede's curve gives nothing.
+            input.Left = true;
+            p.Update(130, input, BulletsAt(0, -200, 1));
+            input.Left = false;
+            p.Update(200, input, None);
+            Assert.Equal(0, p.Score);
+        }
+
+        [Fact]
         public void ScoreAndLivesCarryOverUntilReset()
         {
             PlayerState.ResetScore();

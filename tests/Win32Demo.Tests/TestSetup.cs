@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -14,6 +17,24 @@ namespace Win32Demo.Tests
         public static void Clear()
         {
             Registry.CurrentUser.DeleteSubKeyTree("Software\\taltalin\\miko2demo", false);
+        }
+    }
+
+    /// <summary>
+    /// Runs the calling thread under a culture that writes decimals with a comma until disposed.
+    /// </summary>
+    public sealed class CommaCulture : IDisposable
+    {
+        private readonly CultureInfo previous = Thread.CurrentThread.CurrentCulture;
+
+        public CommaCulture()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        }
+
+        public void Dispose()
+        {
+            Thread.CurrentThread.CurrentCulture = previous;
         }
     }
 }

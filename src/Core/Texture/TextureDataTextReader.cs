@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Miko2.Util;
 using System.IO;
 
@@ -41,8 +42,9 @@ namespace Miko2.Core.Texture
                         case "rect":
                             var f = data.Files[currentAnimation.SourceFileID];
                             // The fields are x, y, width and height, converted using the source
-                            // file's size.
-                            currentAnimation.Frames.Add(FrameEntry.FromRect(float.Parse(cols[1]), float.Parse(cols[2]), float.Parse(cols[3]), float.Parse(cols[4]), f.Width, f.Height));
+                            // file's size. They are read with the invariant culture, so "0.5"
+                            // reads the same in every locale.
+                            currentAnimation.Frames.Add(FrameEntry.FromRect(float.Parse(cols[1], CultureInfo.InvariantCulture), float.Parse(cols[2], CultureInfo.InvariantCulture), float.Parse(cols[3], CultureInfo.InvariantCulture), float.Parse(cols[4], CultureInfo.InvariantCulture), f.Width, f.Height));
                             break;
                         case "filedef":
                             data.Files.Add(TextureInfo.GetTextureID(cols[1]), new FileEntry(UInt16.Parse(cols[2]), UInt16.Parse(cols[3])));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Miko2.Util;
 using Miko2.Core.Texture;
@@ -25,8 +26,8 @@ namespace Miko2.Game.Level
     }
     private static float ReadFloat(StreamReader reader)
     {
-      // float.Parse uses the current culture, so the file's decimal separator must match it.
-      return float.Parse(ReadString(reader));
+      // The invariant culture reads the file's "0.5" the same in every locale.
+      return float.Parse(ReadString(reader), CultureInfo.InvariantCulture);
     }
     private static bool ReadBool(StreamReader reader)
     {
