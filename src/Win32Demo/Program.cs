@@ -38,10 +38,12 @@ namespace Miko2.Win32Demo
 
         private static bool DisplayLoader()
 		{
-            LoaderForm loader = new LoaderForm();
-            if (loader.ShowDialog() != DialogResult.OK)
+            using (LoaderForm loader = new LoaderForm())
             {
-                return false;
+                if (loader.ShowDialog() != DialogResult.OK)
+                {
+                    return false;
+                }
             }
             return true;
         }

@@ -224,7 +224,7 @@ namespace SharpDX.Direct3D9
         }
     }
 
-    public class VertexDeclaration
+    public class VertexDeclaration : IDisposable
     {
         public VertexElement[] Elements { get; private set; }
 
@@ -232,6 +232,8 @@ namespace SharpDX.Direct3D9
         {
             Elements = elements;
         }
+
+        public void Dispose() { }
     }
 
     public class BaseTexture : IDisposable

@@ -73,6 +73,7 @@ namespace Win32Demo.Tests
         [Fact]
         public void MusicRoomPlaysTurnsDownAndStopsItsTrackAndKeepsALockedItemShut()
         {
+            using (new CommaCulture())
             using (var game = new Game())
             {
                 game.ToMainMenu();
@@ -95,6 +96,15 @@ namespace Win32Demo.Tests
                 game.Step("mu_play", Keys.Escape, "m_music");
                 Assert.False(game.Manager.CurrentResources.ContainsKey("music_room"));
                 Assert.Null(track.Data);
+
+                // A track asked for again while its earlier read still loads plays once read.
+                var updateAudio = typeof(GameManager).GetMethod("UpdateAudio", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                foreach (var command in new[] { "play music_room 0 0 true", "play level1 0 0 true", "play music_room 0 0 true" })
+                {
+                    game.State.TransientBGMCommand = command;
+                    updateAudio.Invoke(game.Manager, null);
+                }
+                game.RunUntil(() => game.Manager.CurrentResources.ContainsKey("music_room"));
             }
         }
 

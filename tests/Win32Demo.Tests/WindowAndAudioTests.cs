@@ -1,5 +1,6 @@
 using System.IO;
 using System.Windows.Forms;
+using Miko2.Core.Audio;
 using Miko2.Interfaces;
 using Miko2.Win32Demo;
 using Miko2.Win32Demo.Audio;
@@ -20,6 +21,28 @@ namespace Win32Demo.Tests
 
             Assert.Equal(channels, decodedChannels);
             Assert.Equal(samples * 2 * channels, pcm.Length);
+        }
+
+        private static AudioStream Track(string name)
+        {
+            // A tenth of a second of 16-bit mono silence at 44100 Hz.
+            return new AudioStream(name, null, 0) { IntermediateBuffer = new byte[8820], SampleCount = 4410, SamplingRate = 44100, BitDepth = 16 };
+        }
+
+        [Fact]
+        public void APlayedOutBgmStaysAtItsEndBesideAStreamThatStoppedPlaying()
+        {
+            var audio = new AudioProvider();
+            var bgm = Track("bgm_t");
+            audio.PrepareBGM(bgm);
+            audio.PlayBGM();
+            var sfx = Track("sfx_t");
+            audio.PlayAudio(sfx);
+            sfx.Data = null;
+            System.Threading.Thread.Sleep(300);
+
+            audio.Update();
+            Assert.Equal(4410, audio.GetBGMPosition());
         }
 
         [Theory]

@@ -407,9 +407,9 @@ namespace Miko2.Win32Demo.Audio
 						{
 							if (sourceVoice.State.BuffersQueued == 0)
 							{
-								// When the BGM buffer has played out, the offset is moved to the
-								// end of the stream.
-								PlayOffset = BGMStream.SampleCount;
+								// When the BGM buffer has played out, its voice is released and
+								// the offset is moved to the end of the stream.
+								SeekBGM(BGMStream.SampleCount);
 							}
 						}
 					}
@@ -452,6 +452,10 @@ namespace Miko2.Win32Demo.Audio
 				}
 				else
 				{
+					if (removeList == null)
+					{
+						removeList = new List<AudioStream>();
+					}
 					removeList.Add(stream);
 					stream.Data = null;
 				}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Miko2.Core;
 using Miko2.Core.Audio;
 using Miko2.Core.Texture;
@@ -366,15 +367,16 @@ namespace Miko2.Win32Demo.Game
 							}
 							var audioName = split[1];
 							// A track that is still loading is not requested again, since adding
-							// it a second time would throw on the duplicate key.
+							// it a second time would throw on the duplicate key; named as the
+							// current transient, it plays once its read finishes.
+							this.Audio.CurrentTransientName = audioName;
 							if (this.PendingNewResources.ContainsKey(audioName))
 							{
 								break;
 							}
 
 							var audioStream = ResourceManager.GetBGMStream(audioName);
-							this.Audio.CurrentTransientName = audioName;
-							audioStream.Transient = new AudioStream.TransientInformation(float.Parse(split[2]), float.Parse(split[3]));
+							audioStream.Transient = new AudioStream.TransientInformation(float.Parse(split[2], CultureInfo.InvariantCulture), float.Parse(split[3], CultureInfo.InvariantCulture));
 							audioStream.Loop = bool.Parse(split[4]);
 							var s = audioStream.InnerStream as System.IO.Stream;
 							var buffer = new byte[audioStream.FileSize];
@@ -385,7 +387,7 @@ namespace Miko2.Win32Demo.Game
 						}
 					case "volume":
 						{
-							Audio.SetTransientVolume(float.Parse(split[1]));
+							Audio.SetTransientVolume(float.Parse(split[1], CultureInfo.InvariantCulture));
 							break;
 						}
 					default:

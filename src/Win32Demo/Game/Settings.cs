@@ -110,6 +110,7 @@ namespace Miko2.Win32Demo.Game
             if (rk == null)
                 rk = Registry.CurrentUser.CreateSubKey(RegistryPath);
             rk.SetValue("Scores", peda, RegistryValueKind.String);
+            rk.Close();
         }
 
         public void SaveSettings()
@@ -120,6 +121,7 @@ namespace Miko2.Win32Demo.Game
             rk.SetValue("WindowMode", (int)WindowMode, RegistryValueKind.DWord);
             rk.SetValue("Updates", (int)Updates, RegistryValueKind.DWord);
             rk.SetValue("Language", (int)Language, RegistryValueKind.DWord);
+            rk.Close();
         }
 
         private void LoadScores()
@@ -130,6 +132,7 @@ namespace Miko2.Win32Demo.Game
             {
                 // A missing key or value ends in the zero defaults below.
                 peda = (string)rk.GetValue("Scores", "");
+                rk.Close();
             }
 
             try
@@ -190,6 +193,7 @@ namespace Miko2.Win32Demo.Game
                 Language = (UILanguage)(int)rk.GetValue("Language",CultureInfo.CurrentCulture.Name == "ja-JP" ? 0 : 1);
                 if (Language != UILanguage.English)
                     Language = UILanguage.Japanese;
+                rk.Close();
             }
         }
     }

@@ -156,6 +156,7 @@ namespace Miko2.Win32Demo.Graphics
             this.FirstPassTechnique.Dispose();
             this.FirstPassEffect.Dispose();
             this.VertexBuffer.Dispose();
+            this.VertexDeclaration.Dispose();
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace Miko2.Win32Demo.Input
             this.axisMapping = new List<JoystickDevice.AxisMapping>();
 
             this.device = new Joystick(directInput, deviceInstance.InstanceGuid);
-            // X, Y, Z, Rx, Ry and Rz map to slots 0 to 5. Any other axis object also gets 0 and
-            // therefore reads X.
+            // X, Y, Z, Rx, Ry and Rz map to slots 0 to 5. Any other axis object is left out.
             foreach (DeviceObjectInstance instance in this.device.GetObjects(DeviceObjectTypeFlags.Axis))
             {
                 int real = 0;
@@ -54,6 +53,10 @@ namespace Miko2.Win32Demo.Input
                 {
                     real = 5;
                 }
+                else
+                {
+                    continue;
+                }
 
                 // The range is read once here and reused on every state read.
                 ObjectProperties properties = this.device.GetObjectPropertiesById(instance.ObjectId);
@@ -64,7 +67,7 @@ namespace Miko2.Win32Demo.Input
             // DirectInputProvider reads it as horizontal.
             this.axisMapping.Sort((AxisMapping x, AxisMapping y) => { return x.AxisID - y.AxisID; });
 
-            // The axis count includes unmapped axis objects, so it can exceed six.
+            // The axis count covers the mapped axes only, so it is at most six.
             this.Initialize(this.axisMapping.Count, this.device.Capabilities.ButtonCount);
             // Windowed mode: shared, foreground-only access.
             this.SetMode(true);
