@@ -23,11 +23,11 @@ namespace Miko2.Game
         public const float physicalHeight = 720f;
         public const float physicalWidth = 1280f;
         /// <summary>
-        /// Despite the name this holds conceptual units per pixel: 2 / 720 ≈ 0.00278, which gives
-        /// totalWidth 1280 × 2 / 720 ≈ 3.556.
+        /// Conceptual units per pixel: 2 / 720 ≈ 0.00278, which gives totalWidth 1280 × 2 / 720 ≈
+        /// 3.556.
         /// </summary>
-        public const float aspectRatio = totalHeight / physicalHeight;
-        public const float totalWidth = physicalWidth * aspectRatio;
+        public const float unitsPerPixel = totalHeight / physicalHeight;
+        public const float totalWidth = physicalWidth * unitsPerPixel;
 
         // Game constants
         private const float CharactersPerSecond = 42;
@@ -251,20 +251,20 @@ namespace Miko2.Game
 
         private void MergeTextures()
         {
-            List<byte> allAnimations = new List<byte>();
+            List<byte> allTextures = new List<byte>();
 
             // The font texture is always listed, as the text draw uses fontTextureID.
             fontTextureID = TextureInfo.GetTextureID("gothic24.png");
-            allAnimations.Add(fontTextureID);
+            allTextures.Add(fontTextureID);
 
-            allAnimations = SetMath.Union<byte>(allAnimations, textureData.GetTextureList(guiState.RequiredAnimations));
+            allTextures = SetMath.Union<byte>(allTextures, textureData.GetTextureList(guiState.RequiredAnimations));
             if (CurrentLevel != null)
             {
-                allAnimations = SetMath.Union<byte>(allAnimations, textureData.GetTextureList(CurrentLevel.RequiredAnimations));
+                allTextures = SetMath.Union<byte>(allTextures, textureData.GetTextureList(CurrentLevel.RequiredAnimations));
             }
             if (CurrentBackground != null)
             {
-                allAnimations = SetMath.Union<byte>(allAnimations, textureData.GetTextureList(CurrentBackground.RequiredAnimations));
+                allTextures = SetMath.Union<byte>(allTextures, textureData.GetTextureList(CurrentBackground.RequiredAnimations));
             }
             if (CurrentMenu != null)
             {
@@ -282,14 +282,14 @@ namespace Miko2.Game
                     allowOnce.Add(TextureInfo.GetTextureID("taltalin.png"));
                 }
 
-                allAnimations = SetMath.Union<byte>(allAnimations, SetMath.Abjunction<byte>(menuTextures, allowOnce));
+                allTextures = SetMath.Union<byte>(allTextures, SetMath.Abjunction<byte>(menuTextures, allowOnce));
             }
 
             // New and Old lists only grow here, through Union with what appeared or vanished since
             // the last merge. This class never empties them, so their consumer must clear them
             // once it has loaded or freed the entries.
-            NewTextures = SetMath.Union<byte>(NewTextures, SetMath.Abjunction<byte>(allAnimations, CurrentTextures));
-            OldTextures = SetMath.Union<byte>(OldTextures, SetMath.Abjunction<byte>(CurrentTextures, allAnimations));
+            NewTextures = SetMath.Union<byte>(NewTextures, SetMath.Abjunction<byte>(allTextures, CurrentTextures));
+            OldTextures = SetMath.Union<byte>(OldTextures, SetMath.Abjunction<byte>(CurrentTextures, allTextures));
 
             // CurrentTextures is rebuilt from itself, NewTextures and OldTextures, so an id still
             // sitting in OldTextures from an earlier merge affects the result until the consumer
@@ -380,14 +380,32 @@ namespace Miko2.Game
 
         private void MergeBGFX()
         {
-            // levelBGFX collects the menu's bgfx entries and allowOnce the level's; menuBGFX ends
-            // up as the union of both.
-            List<string> menuBGFX = new List<string>();
-            HashSet<string> levelBGFX = new HashSet<string>();
+            // menuBGFX collects the menu's bgfx entries and levelBGFX the level's; allBGFX ends up
+            // as the union of both.
+            List<string> allBGFX = new List<string>();
+            HashSet<string> menuBGFX = new HashSet<string>();
 
             if(CurrentMenu != null)
             {
                 foreach (Event eventObject in CurrentMenu.Footer.Events)
+                {
+                    foreach (string eventCommand in eventObject.Params)
+                    {
+                        string[] parts = eventCommand.Split(' ');
+                        switch (parts[0])
+                        {
+                            case "bgfx":
+                                menuBGFX.Add(parts[1]);
+                                break;
+                        }
+                    }
+                }
+            }
+
+            HashSet<string> levelBGFX = new HashSet<string>();
+            if (CurrentLevel != null)
+            {
+                foreach (Event eventObject in CurrentLevel.Footer.Events)
                 {
                     foreach (string eventCommand in eventObject.Params)
                     {
@@ -402,28 +420,10 @@ namespace Miko2.Game
                 }
             }
 
-            HashSet<string> allowOnce = new HashSet<string>();
-            if (CurrentLevel != null)
-            {
-                foreach (Event eventObject in CurrentLevel.Footer.Events)
-                {
-                    foreach (string eventCommand in eventObject.Params)
-                    {
-                        string[] parts = eventCommand.Split(' ');
-                        switch (parts[0])
-                        {
-                            case "bgfx":
-                                allowOnce.Add(parts[1]);
-                                break;
-                        }
-                    }
-                }
-            }
+            allBGFX = SetMath.Union<string>(menuBGFX, levelBGFX);
 
-            menuBGFX = SetMath.Union<string>(levelBGFX, allowOnce);
-
-            NewBGFX = SetMath.Union<string>(NewBGFX, SetMath.Abjunction<string>(menuBGFX, CurrentBGFX));
-            OldBGFX = SetMath.Union<string>(OldBGFX, SetMath.Abjunction<string>(CurrentBGFX, menuBGFX));
+            NewBGFX = SetMath.Union<string>(NewBGFX, SetMath.Abjunction<string>(allBGFX, CurrentBGFX));
+            OldBGFX = SetMath.Union<string>(OldBGFX, SetMath.Abjunction<string>(CurrentBGFX, allBGFX));
 
             CurrentBGFX = SetMath.Abjunction<string>(SetMath.Union<string>(CurrentBGFX, NewBGFX), OldBGFX);
         }
@@ -1469,22 +1469,22 @@ namespace Miko2.Game
                     // The highest unlock plus one, raised to 8 once it reaches 7, and to 9 when
                     // all three characters are at 6 or more. Example: a highest unlock of 2 opens
                     // items up to 3; one character at 6 opens up to 8.
-                    int maximumPlus1 = maximum + 1;
-                    if (maximumPlus1 >= 7)
+                    int highestOpenItem = maximum + 1;
+                    if (highestOpenItem >= 7)
                     {
-                        maximumPlus1 = 8;
+                        highestOpenItem = 8;
                     }
 
                     if ((Settings.UnlockedKaede >= 6) && (Settings.UnlockedSanae >= 6) && (Settings.UnlockedYuu >= 6))
                     {
-                        maximumPlus1 = 9;
+                        highestOpenItem = 9;
                     }
 
-                    int essenceID;
+                    int itemNumber;
                     // A non-numeric suffix leaves isItemLocked as it was.
-                    if (int.TryParse(parts[1], out essenceID))
+                    if (int.TryParse(parts[1], out itemNumber))
                     {
-                        isItemLocked = (maximumPlus1 < essenceID);
+                        isItemLocked = (highestOpenItem < itemNumber);
                     }
                 }
             }

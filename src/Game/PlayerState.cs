@@ -273,9 +273,9 @@ namespace Miko2.Game
         public void Reset()
         {
             State = PlayerInternalState.Disabled;
-            // Dividing by 0.0027777778 multiplies the rail value by about 360, so rail 0.5 lands
-            // at X 180.
-            Position = new PointF(rails[currentRail] / 0.0027777778f, RevivePosition);
+            // Dividing by GameState.unitsPerPixel multiplies the rail value by 360, so rail 0.5
+            // lands at X 180.
+            Position = new PointF(rails[currentRail] / GameState.unitsPerPixel, RevivePosition);
             // int.MaxValue makes the first Update resync to the level frame, so the first delta is
             // zero.
             previousLevelFrame = int.MaxValue;
@@ -298,7 +298,7 @@ namespace Miko2.Game
 
             State = PlayerInternalState.Reviving;
             currentRail = initialRail;
-            Position = new PointF(rails[currentRail] / 0.0027777778f, RevivePosition);
+            Position = new PointF(rails[currentRail] / GameState.unitsPerPixel, RevivePosition);
             animationState = CharacterAnimation.Straight;
 
             stateTimeout = ReviveTime;
@@ -316,7 +316,7 @@ namespace Miko2.Game
             State = PlayerInternalState.Dead;
             stateTimeout = DeadTime;
             currentRail = initialRail;
-            Position = new PointF(rails[currentRail] / 0.0027777778f, RevivePosition);
+            Position = new PointF(rails[currentRail] / GameState.unitsPerPixel, RevivePosition);
 
             aliveTime = 0;
             MovedSound = false;
@@ -475,15 +475,15 @@ namespace Miko2.Game
                 if (levelFrame >= moveFrameAfter)
                 {
                     animationState = CharacterAnimation.Straight;
-                    Position = new PointF(rails[currentRail] / 0.0027777778f, Position.Y);
+                    Position = new PointF(rails[currentRail] / GameState.unitsPerPixel, Position.Y);
                 }
                 else
                 {
                     // Converts the current frame into move progress from 0 to 1.
                     float positionX = UtilMath.Lerp(moveFrameBefore, moveFrameAfter, 0f, 1f, levelFrame);
-                    float unkX = CurveMath.InterpolateCurve(moveCurve, positionX).Y;
-                    float modelPosX1 = UtilMath.Lerp(0f, 1f, moveXBefore, moveXAfter, unkX);
-                    Position = new PointF(modelPosX1 / 0.0027777778f, Position.Y);
+                    float curveX = CurveMath.InterpolateCurve(moveCurve, positionX).Y;
+                    float modelPositionX = UtilMath.Lerp(0f, 1f, moveXBefore, moveXAfter, curveX);
+                    Position = new PointF(modelPositionX / GameState.unitsPerPixel, Position.Y);
                 }
             }
         }
@@ -495,7 +495,7 @@ namespace Miko2.Game
             float positionY = UtilMath.Lerp(ReviveTime, 0f, 0f, 1f, stateTimeout);
             float outputY = CurveMath.InterpolateCurve(reviveCurve, positionY).Y;
             float posY = UtilMath.Lerp(0f, 1f, RevivePosition, HomePosition, outputY);
-            Position = new PointF(rails[currentRail] / 0.0027777778f, posY);
+            Position = new PointF(rails[currentRail] / GameState.unitsPerPixel, posY);
 
             UpdateMovement(levelFrame, inputProvider);
 

@@ -99,10 +99,10 @@ namespace Miko2.Game {
     /// Reads exactly the size the provider reports for the file.
     /// </summary>
     public static byte[] GetBytes(string path) {
-      int dummy;
-      using (var stream = ResourceProvider.OpenBinaryFile(path, out dummy)) {
+      int fileSize;
+      using (var stream = ResourceProvider.OpenBinaryFile(path, out fileSize)) {
         using (var reader = new BinaryReader(stream)) {
-          return reader.ReadBytes(dummy);
+          return reader.ReadBytes(fileSize);
         }
       }
     }

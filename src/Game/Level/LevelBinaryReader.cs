@@ -39,14 +39,14 @@ namespace Miko2.Game.Level {
       Dictionary<UInt16, HashSet<byte>> animations = new Dictionary<ushort, HashSet<byte>>();
       var length = reader.ReadUInt16();
       for (int i = 0; i < length; i++) {
-        UInt16 animation = reader.ReadUInt16();
-        HashSet<byte> animationFrames = new HashSet<byte>();
-        byte callCount = reader.ReadByte();
-        for (int j = 0; j < callCount; j++) {
-          animationFrames.Add(reader.ReadByte());
+        UInt16 objectID = reader.ReadUInt16();
+        HashSet<byte> animationIDs = new HashSet<byte>();
+        byte animationCount = reader.ReadByte();
+        for (int j = 0; j < animationCount; j++) {
+          animationIDs.Add(reader.ReadByte());
         }
-        // A repeated animation ID throws on Add. A repeated frame byte is merged by the HashSet.
-        animations.Add(animation, animationFrames);
+        // A repeated object ID throws on Add. A repeated animation ID is merged by the HashSet.
+        animations.Add(objectID, animationIDs);
       }
       return animations;
     }

@@ -34,13 +34,13 @@ namespace Miko2.Game.Level {
     }
     private static void WriteAnimations(BinaryWriter writer, Dictionary<UInt16, HashSet<byte>> animations) {
       writer.Write((UInt16)animations.Count);
-      foreach (var animation in animations) {
-        writer.Write(animation.Key);
-        var animationFrames = animation.Value;
-        // The frame set count is one byte, so one animation can list at most 255 frames.
-        writer.Write((byte)animationFrames.Count);
-        foreach (var animationFrame in animationFrames) {
-          writer.Write(animationFrame);
+      foreach (var objectAnimations in animations) {
+        writer.Write(objectAnimations.Key);
+        var animationIDs = objectAnimations.Value;
+        // The set's count is one byte, so one object can list at most 255 animations.
+        writer.Write((byte)animationIDs.Count);
+        foreach (var animationID in animationIDs) {
+          writer.Write(animationID);
         }
       }
     }

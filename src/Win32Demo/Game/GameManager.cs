@@ -132,9 +132,9 @@ namespace Miko2.Win32Demo.Game
 
 		private void MergeTextures()
 		{
-			foreach (byte textureCommand in this.GameState.NewTextures)
+			foreach (byte textureID in this.GameState.NewTextures)
 			{
-				var textureName = global::Miko2.Core.Texture.TextureInfo.GetTextureName(textureCommand);
+				var textureName = global::Miko2.Core.Texture.TextureInfo.GetTextureName(textureID);
 				var textureStream = Miko2.Game.ResourceManager.GetTextureStream(textureName);
 
 				var stream = textureStream.InnerStream as System.IO.Stream;
@@ -147,9 +147,9 @@ namespace Miko2.Win32Demo.Game
 
 			// Names being dropped must already be in CurrentResources. The indexer throws for one
 			// that is still pending.
-			foreach (byte textureCommand in this.GameState.OldTextures)
+			foreach (byte textureID in this.GameState.OldTextures)
 			{
-				var textureName = global::Miko2.Core.Texture.TextureInfo.GetTextureName(textureCommand);
+				var textureName = global::Miko2.Core.Texture.TextureInfo.GetTextureName(textureID);
 				
 				UnloadTexture(this.CurrentResources[textureName] as TextureStream);
 				this.CurrentResources.Remove(textureName);

@@ -82,7 +82,7 @@ namespace Miko2.Win32Demo.Game
             // With PKCS7, the 24 bytes of six Int32 values pad out to 32 bytes, two AES blocks.
             Algorithm.Padding = PaddingMode.PKCS7;
 
-            string peda = "";
+            string encodedScores = "";
 
             using (MemoryStream memoryStream = new MemoryStream())
             {
@@ -103,13 +103,13 @@ namespace Miko2.Win32Demo.Game
                 // Read only after the CryptoStream is disposed, so the final padded block has been
                 // written.
                 byte[] encrypted = memoryStream.ToArray();
-                peda = Convert.ToBase64String(encrypted);
+                encodedScores = Convert.ToBase64String(encrypted);
             }
 
             var rk = Registry.CurrentUser.OpenSubKey(RegistryPath, true);
             if (rk == null)
                 rk = Registry.CurrentUser.CreateSubKey(RegistryPath);
-            rk.SetValue("Scores", peda, RegistryValueKind.String);
+            rk.SetValue("Scores", encodedScores, RegistryValueKind.String);
             rk.Close();
         }
 
@@ -126,18 +126,18 @@ namespace Miko2.Win32Demo.Game
 
         private void LoadScores()
         {
-            string peda = "";
+            string encodedScores = "";
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(RegistryPath, false);
             if (rk != null)
             {
                 // A missing key or value ends in the zero defaults below.
-                peda = (string)rk.GetValue("Scores", "");
+                encodedScores = (string)rk.GetValue("Scores", "");
                 rk.Close();
             }
 
             try
             {
-                byte[] encrypted = Convert.FromBase64String(peda);
+                byte[] encrypted = Convert.FromBase64String(encodedScores);
                 if (encrypted.Length == 0)
                 {
                     //not generated

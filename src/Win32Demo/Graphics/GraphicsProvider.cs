@@ -25,7 +25,7 @@ namespace Miko2.Win32Demo.Graphics
 		private SceneDrawer SceneDrawer { get; set; }
 
 		private int BackgroundColor { get; set; }
-		private PresentParameters PresentationParamenters { get; set; }
+		private PresentParameters PresentationParameters { get; set; }
 
 		public enum DeviceLostState
 		{
@@ -86,7 +86,7 @@ namespace Miko2.Win32Demo.Graphics
 
 			var deviceCaps = Direct3D.GetDeviceCaps(0, deviceType);
 
-			this.PresentationParamenters = this.BuildPresentationParameters(
+			this.PresentationParameters = this.BuildPresentationParameters(
 				deviceType,
 				deviceCaps,
 				mainWindow.Handle,
@@ -105,7 +105,7 @@ namespace Miko2.Win32Demo.Graphics
 				deviceType,
 				mainWindow.Handle,
 				finalVertexProcessingMode,
-				this.PresentationParamenters);
+				this.PresentationParameters);
 
 			this.SceneDrawer = new SceneDrawer(this.RenderDevice);
 			this.SceneDrawer.Initialize();
@@ -245,7 +245,7 @@ namespace Miko2.Win32Demo.Graphics
 				{
 					// Reset reuses the parameters built at start-up, and the scene drawer is
 					// rebuilt only after the reset succeeds.
-					this.RenderDevice.Reset(this.PresentationParamenters);
+					this.RenderDevice.Reset(this.PresentationParameters);
 					
 					this.SceneDrawer.Initialize();
 

@@ -28,30 +28,30 @@ namespace Miko2.Win32Demo.Input
             // X, Y, Z, Rx, Ry and Rz map to slots 0 to 5. Any other axis object is left out.
             foreach (DeviceObjectInstance instance in this.device.GetObjects(DeviceObjectTypeFlags.Axis))
             {
-                int real = 0;
+                int axisID = 0;
                 if (instance.ObjectType == ObjectGuid.XAxis)
                 {
-                    real = 0;
+                    axisID = 0;
                 }
                 else if (instance.ObjectType == ObjectGuid.YAxis)
                 {
-                    real = 1;
+                    axisID = 1;
                 }
                 else if (instance.ObjectType == ObjectGuid.ZAxis)
                 {
-                    real = 2;
+                    axisID = 2;
                 }
                 else if (instance.ObjectType == ObjectGuid.RxAxis)
                 {
-                    real = 3;
+                    axisID = 3;
                 }
                 else if (instance.ObjectType == ObjectGuid.RyAxis)
                 {
-                    real = 4;
+                    axisID = 4;
                 }
                 else if (instance.ObjectType == ObjectGuid.RzAxis)
                 {
-                    real = 5;
+                    axisID = 5;
                 }
                 else
                 {
@@ -60,7 +60,7 @@ namespace Miko2.Win32Demo.Input
 
                 // The range is read once here and reused on every state read.
                 ObjectProperties properties = this.device.GetObjectPropertiesById(instance.ObjectId);
-                this.axisMapping.Add(new JoystickDevice.AxisMapping(real, properties.Range.Minimum, properties.Range.Maximum));
+                this.axisMapping.Add(new JoystickDevice.AxisMapping(axisID, properties.Range.Minimum, properties.Range.Maximum));
             }
 
             // Sorting by slot makes AxisState[0] the X axis whenever one exists, and

@@ -60,10 +60,10 @@ namespace Miko2.Win32Demo.Input
                 this.ButtonState[x] = false;
             }
 
-            foreach (Key liKey in pressedKeys)
+            foreach (Key key in pressedKeys)
             {
                 // The Key value is the index and must stay below 256.
-                this.ButtonState[(int)liKey] = true;
+                this.ButtonState[(int)key] = true;
             }
         }
     }
