@@ -1260,7 +1260,7 @@ namespace Miko2.Game
                 foreach (Overlay overlayData in currentMenuFrame.Overlays)
                 {
                     AnimationEntry animationEntry = textureData.GetAnimationEntry(overlayData.TypeID, overlayData.AnimationID, 0.0f);
-                    output.AddSprite(8.0f + overlayData.Layer, animationEntry, overlayData.Position, 0f, overlayData.Scaling, overlayData.Blend);
+                    output.AddSprite(DrawList.MenuLayer + overlayData.Layer, animationEntry, overlayData.Position, 0f, overlayData.Scaling, overlayData.Blend);
                 }
             }
             #endregion
@@ -1274,7 +1274,7 @@ namespace Miko2.Game
                     foreach (Sprite spriteData in currentBackgroundFrame.Sprites)
                     {
                         AnimationEntry animationEntry = textureData.GetAnimationEntry(spriteData.TypeID, spriteData.AnimationID, spriteData.Frame);
-                        output.AddSprite(1f + spriteData.Layer, animationEntry, spriteData.Position, spriteData.Rotation, spriteData.Scaling, spriteData.Blend);
+                        output.AddSprite(DrawList.BackgroundLayer + spriteData.Layer, animationEntry, spriteData.Position, spriteData.Rotation, spriteData.Scaling, spriteData.Blend);
                     }
                 }
             }
@@ -1290,7 +1290,7 @@ namespace Miko2.Game
                 {
                     AnimationEntry rectanglePlayer = textureData.GetAnimationEntry(TextureInfo.GetObjectID(PlayerState.Type), TextureInfo.GetAnimationID(PlayerState.Animation), currentBackgroundAnimationFrame);
 
-                    output.AddSprite(4.0f, rectanglePlayer, PlayerState.Position, PlayerState.Rotation, PlayerState.Scaling, PlayerState.Blend);
+                    output.AddSprite(DrawList.PlayerLayer, rectanglePlayer, PlayerState.Position, PlayerState.Rotation, PlayerState.Scaling, PlayerState.Blend);
                     playerPositionY = PlayerState.Position.Y;
 
                     if (PlayerState.ExplosionEnabled)
@@ -1307,7 +1307,7 @@ namespace Miko2.Game
                     {
                         AnimationEntry rectangleEnemy = textureData.GetAnimationEntry(enemyData.TypeID, enemyData.AnimationID, currentBackgroundAnimationFrame);
 
-                        output.AddSprite(2.0f, rectangleEnemy, enemyData.Position, enemyData.Rotation, enemyData.Scaling, enemyData.Blend);
+                        output.AddSprite(DrawList.EnemyLayer, rectangleEnemy, enemyData.Position, enemyData.Rotation, enemyData.Scaling, enemyData.Blend);
                     }
                 }
 
@@ -1318,7 +1318,7 @@ namespace Miko2.Game
                     // Bullets with a greater Y than the player go to 3.0, the rest to 4.2, on
                     // either side of the player's 4.0.
                     if(bulletData.Position.Y > playerPositionY) {
-                        output.AddSprite(3.0f, rectangleBullet, bulletData.Position, bulletData.Rotation, bulletData.Scaling, bulletData.Blend);
+                        output.AddSprite(DrawList.BulletLayer, rectangleBullet, bulletData.Position, bulletData.Rotation, bulletData.Scaling, bulletData.Blend);
                     }
                     else
                     {
@@ -1330,7 +1330,7 @@ namespace Miko2.Game
                 {
                     AnimationEntry animationEntry = textureData.GetAnimationEntry(spriteData.TypeID, spriteData.AnimationID, spriteData.Frame);
 
-                    output.AddSprite(1.0f + spriteData.Layer, animationEntry, spriteData.Position, spriteData.Rotation, spriteData.Scaling, spriteData.Blend);
+                    output.AddSprite(DrawList.BackgroundLayer + spriteData.Layer, animationEntry, spriteData.Position, spriteData.Rotation, spriteData.Scaling, spriteData.Blend);
                 }
 
                 foreach (Overlay overlayData in currentLevelFrame.Overlays)
@@ -1341,7 +1341,7 @@ namespace Miko2.Game
                     {
                         AnimationEntry animationEntry = textureData.GetAnimationEntry(overlayData.TypeID, overlayData.AnimationID, 0f);
 
-                        output.AddSprite(5.0f + overlayData.Layer, animationEntry, overlayData.Position, 0f, overlayData.Scaling, overlayData.Blend);
+                        output.AddSprite(DrawList.OverlayLayer + overlayData.Layer, animationEntry, overlayData.Position, 0f, overlayData.Scaling, overlayData.Blend);
                     }
                 }
 
@@ -1351,13 +1351,13 @@ namespace Miko2.Game
                     {
                         AnimationEntry animationEntry = textureData.GetAnimationEntry(guiItem.TypeID, guiItem.AnimationID, 0f);
 
-                        output.AddSprite(7.0f, animationEntry, guiItem.Position, guiItem.Rotation, guiItem.Scaling, guiItem.Blend);
+                        output.AddSprite(DrawList.GUILayer, animationEntry, guiItem.Position, guiItem.Rotation, guiItem.Scaling, guiItem.Blend);
                     }
                 }
 
                 // Shows the first TextDisplayTime × 42 characters: 0.5 s gives 21.
                 output.AddText(CurrentText.Substring(0, TextDisplayCharacters),
-                               6.0f, fontMapping, fontTextureID,
+                               DrawList.TextLayer, fontMapping, fontTextureID,
                                -465f, -255f, 38f, -9f, -1
                 );
             }

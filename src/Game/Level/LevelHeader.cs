@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Miko2.Game.Level
 {
 	/// <summary>
-	/// Essential data found in every .ph2
+	/// Essential data found in every .sbw
 	/// </summary>
 	public class LevelHeader
 	{

@@ -255,7 +255,7 @@ namespace Miko2.Win32Demo.Graphics
 				{
 					// This one result code leaves the state at Lost, so the reset is retried next
 					// frame. Any other failure propagates.
-					if (e.ResultCode != (SharpDX.Result)0x88760868)
+					if (e.ResultCode != SharpDX.Direct3D9.ResultCode.DeviceLost)
 					{
 						throw e;
 					}
@@ -280,7 +280,7 @@ namespace Miko2.Win32Demo.Graphics
 			{
 				// Only this result code starts recovery. The frame is dropped and GameLoop handles
 				// JustLost on its next pass. Any other failure propagates.
-				if (e.ResultCode != (SharpDX.Result)0x88760868)
+				if (e.ResultCode != SharpDX.Direct3D9.ResultCode.DeviceLost)
 				{
 					throw e;
 				}

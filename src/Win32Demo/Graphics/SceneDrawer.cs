@@ -19,7 +19,7 @@ namespace Miko2.Win32Demo.Graphics
         /// <summary>
         /// Number of elements to allocate to the vertex buffer.
         /// </summary>
-        private const int VertexBufferCount = 1048576 * 1;
+        private const int VertexBufferCount = 1048576;
 
         /// <summary>
         /// Gets or sets the render device.

@@ -204,27 +204,27 @@ namespace Miko2.Win32Demo.Input
             this.keyboardDevice.Update();
             // Indices are DirectInput Key values, which KeyboardDevice uses as ButtonState
             // indices.
-            if (this.keyboardDevice.ButtonState[30] || this.keyboardDevice.ButtonState[203])
+            if (this.keyboardDevice.ButtonState[(int)Key.A] || this.keyboardDevice.ButtonState[(int)Key.Left])
             {
                 this.currentLeft = true;
             }
 
-            if (this.keyboardDevice.ButtonState[32] || this.keyboardDevice.ButtonState[205])
+            if (this.keyboardDevice.ButtonState[(int)Key.D] || this.keyboardDevice.ButtonState[(int)Key.Right])
             {
                 this.currentRight = true;
             }
 
-            if (this.keyboardDevice.ButtonState[0x1C])
+            if (this.keyboardDevice.ButtonState[(int)Key.Return])
             {
                 this.currentOK = true;
             }
 
-            if (this.keyboardDevice.ButtonState[0x01])
+            if (this.keyboardDevice.ButtonState[(int)Key.Escape])
             {
                 this.currentCancel = true;
             }
 
-            if (this.keyboardDevice.ButtonState[0x10])
+            if (this.keyboardDevice.ButtonState[(int)Key.Q])
             {
                 this.currentCheat = true;
             }

@@ -55,7 +55,7 @@ namespace Miko2.Win32Demo.Input
                 new Key[0];
 
             // A full reset on each read clears keys released since the last read.
-            for (int x = 0; x < 256; x++)
+            for (int x = 0; x < this.ButtonCount; x++)
             {
                 this.ButtonState[x] = false;
             }

@@ -43,10 +43,9 @@ namespace Miko2.Win32Demo.Resources
         {
             // Used when writing a new entry: each file gets its own random key and IV.
             this.TranslatedFileName = translatedFileName;
-            // 32 and 16 bytes match KeyBitSize / 8 and BlockBitSize / 8, and the 32- and 16-byte
-            // reads in ResourceList.Create.
-            this.Key = new byte[256 / 8];
-            this.IV = new byte[128 / 8];
+            // 32 and 16 bytes, matching the 32- and 16-byte reads in ResourceList.Create.
+            this.Key = new byte[KeyBitSize / 8];
+            this.IV = new byte[BlockBitSize / 8];
             ResourceList.RandomSource.GetBytes(this.Key);
             ResourceList.RandomSource.GetBytes(this.IV);
             // Size stays zero until something sets it.
