@@ -242,11 +242,11 @@ namespace Miko2.Game
                 {
                     // Indexed by character code. Characters without an entry are skipped and do
                     // not advance x.
-                    var e = fontMapping.Entries[(int)c];
+                    var e = fontMapping.Entries[c];
                     if (e != null)
                     {
-                        var width = (float)e.Width;
-                        var height = (float)e.Height;
+                        var width = e.Width;
+                        var height = e.Height;
                         var wDiv2 = width / 2.0f;
                         var hDiv2 = height / 2.0f;
 

@@ -472,10 +472,9 @@ namespace Miko2.Game
 
         private void FinishLoadingMenu()
         {
-            // Casts to object force a reference comparison. The lambda in ResetMenu fills
-            // loadedMenu later, and until then both are null, so this returns early. A new menu is
-            // taken over exactly once, when the reference changes.
-            if ((object)CurrentMenu == (object)loadedMenu)
+            // The lambda in ResetMenu fills loadedMenu later, and until then both are null, so this
+            // returns early. A new menu is taken over exactly once, when the reference changes.
+            if (CurrentMenu == loadedMenu)
             {
                 return;
             }
@@ -531,7 +530,7 @@ namespace Miko2.Game
 
         private void FinishLoadingBackground()
         {
-            if ((object)CurrentBackground == (object)loadedBackground)
+            if (CurrentBackground == loadedBackground)
             {
                 return;
             }
@@ -1087,7 +1086,7 @@ namespace Miko2.Game
                 {
                     timeDifferenceInFrames = 0;
                 }
-                float timeDifferenceInSeconds = (float)timeDifferenceInFrames / 60.0f;
+                float timeDifferenceInSeconds = timeDifferenceInFrames / 60.0f;
                 // One animation frame per 15 timeline frames: frame 90 gives 6.0.
                 currentBackgroundAnimationFrame = BackgroundTimingProvider.CurrentFrame / 15.0f;
                 UpdateBackground(timeDifferenceInSeconds, InputProvider);

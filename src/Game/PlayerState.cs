@@ -152,7 +152,7 @@ namespace Miko2.Game
                     new PointF(-0.24f, 0.73f),
                     new PointF(0.26f, 0.95f),
                     new PointF(0.99f, 1f)
-                }.ToList(), 10);
+                }, 10);
 
             if (reviveCurve == null)
                 reviveCurve = CurveMath.GetCubicCurve(new List<PointF>
@@ -161,7 +161,7 @@ namespace Miko2.Game
                     new PointF(-0.64f, 0.73f),
                     new PointF(-0.55f, 0.99f),
                     new PointF(0.34f, 1f)
-                }.ToList(), 10);
+                }, 10);
 
             if (scoreCurveKaede == null)
                 scoreCurveKaede = CurveMath.GetCubicCurve(new List<PointF>
@@ -173,7 +173,7 @@ namespace Miko2.Game
                     new PointF(0.29f, 0.89f),
                     new PointF(0.01f, 0.1f),
                     new PointF(1f, 0.01f)
-                }.ToList(), 40);
+                }, 40);
 
             if (scoreCurveSanae == null)
                 scoreCurveSanae = CurveMath.GetCubicCurve(new List<PointF>
@@ -185,7 +185,7 @@ namespace Miko2.Game
                     new PointF(0.15f, 1f),
                     new PointF(0.23f, 0.15f),
                     new PointF(1.01f, 0.13f)
-                }.ToList(), 40);
+                }, 40);
 
             if (scoreCurveYuu == null)
                 scoreCurveYuu = CurveMath.GetCubicCurve(new List<PointF>
@@ -197,7 +197,7 @@ namespace Miko2.Game
                     new PointF(0.38f, 0.99f),
                     new PointF(0.4f, 0.28f),
                     new PointF(1f, 0.26f)
-                }.ToList(), 40);
+                }, 40);
 
             // Until SetRhythm is called, a beat lasts 1000 frames.
             rhythmFPB = 1000f;

@@ -60,8 +60,7 @@ namespace Miko2.Game {
       int dummy;
       using (var stream = ResourceProvider.OpenBinaryFile("Data/" + fontName + ".txt", out dummy)) {
         using (StreamReader reader = new StreamReader(stream, Encoding.UTF8)) {
-          var readLines = reader.ReadToEnd();
-          return new FontMapping(readLines);
+          return new FontMapping(reader.ReadToEnd());
         }
       }
     }

@@ -78,7 +78,7 @@ namespace Miko2.Core.Texture
 
       for (int i = 0; i < animations; i++)
       {
-        byte animationID = (reader.ReadByte());
+        byte animationID = reader.ReadByte();
         var animation = ReadAnimation(reader);
         toRet.Animations.Add(animationID, animation);
       }
@@ -119,17 +119,14 @@ namespace Miko2.Core.Texture
 
     public static TextureData FromStream(Stream stream)
     {
-      TextureData toRet = null;
       // Truncated data throws EndOfStreamException; disposing the reader also closes the caller's
       // stream.
       using (BinaryReader reader = new BinaryReader(stream, Encoding.UTF8))
       {
         // Name tables precede the object and file data, matching the writer's order.
         ReadTextureInfo(reader);
-        toRet = ReadTextureData(reader);
+        return ReadTextureData(reader);
       }
-
-      return toRet;
     }
   }
 }

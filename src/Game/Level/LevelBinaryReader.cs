@@ -158,20 +158,16 @@ namespace Miko2.Game.Level {
     /// Closing the reader also closes the stream, before the caller's own using disposes it again.
     /// </summary>
     public static LevelData FromStream(Stream stream) {
-      LevelData level = null;
       using (BinaryReader reader = new BinaryReader(stream, System.Text.Encoding.UTF8)) {
-        level = ReadLevel(reader);
+        return ReadLevel(reader);
       }
-      return level;
     }
     /// <summary>
     /// The reader and stream now belong to the streaming thread, which disposes both.
     /// </summary>
     public static LevelData FromStreamStreamed(Stream stream) {
-      LevelData level = null;
       BinaryReader reader = new BinaryReader(stream, System.Text.Encoding.UTF8); // leave reader open for streaming
-      level = ReadLevelStreamed(reader);
-      return level;
+      return ReadLevelStreamed(reader);
     }
   }
 }

@@ -59,7 +59,7 @@ namespace Miko2.Game.Level
 
     private static void ReadFrameSettings(StreamReader reader)
     {
-      int bgColor = ReadColor(reader);
+      ReadColor(reader);
     }
 
     private static Enemy ReadEnemy(StreamReader reader)
@@ -85,8 +85,7 @@ namespace Miko2.Game.Level
     private static Bullet ReadBullet(StreamReader reader)
     {
       Bullet toRet = Bullet.GetInstance(false);
-      string objType = ReadString(reader);
-      toRet.TypeID = TextureInfo.GetObjectID(objType);
+      toRet.TypeID = TextureInfo.GetObjectID(ReadString(reader));
       toRet.Position = ReadPoint(reader);
       toRet.Rotation = ReadFloat(reader);
       toRet.Scaling = ReadSize(reader);

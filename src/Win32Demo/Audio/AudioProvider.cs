@@ -73,10 +73,9 @@ namespace Miko2.Win32Demo.Audio
 		private static AudioBuffer CreateAudioBuffer(byte[] rawData)
 		{
 			AudioBuffer output = new AudioBuffer();
-            DataStream dataStream = DataStream.Create<byte>(rawData, true, false);
             output.AudioBytes = rawData.Length;
 			output.Flags = BufferFlags.EndOfStream;
-			output.Stream = dataStream;
+			output.Stream = DataStream.Create<byte>(rawData, true, false);
 			return output;
 		}
 

@@ -255,7 +255,7 @@ namespace Miko2.Win32Demo.Game
 
 		private void FinishReadingResources()
 		{
-			var toRemove = null as List<string>;
+			List<string> toRemove = null;
 
 			// FinishedReading sets Ready last, so an entry seen as ready here already holds its
 			// decoded data.
@@ -277,7 +277,7 @@ namespace Miko2.Win32Demo.Game
 							var audioStream = pair.Value as AudioStream;
 							// Length in seconds from a 60-per-second frame count. For example, 600
 							// frames give 10.0.
-							this.GameState.AudioLengths[pair.Key] = (pair.Value as AudioStream).FrameCount / 60f;
+							this.GameState.AudioLengths[pair.Key] = audioStream.FrameCount / 60f;
 							if (pair.Key == this.GameState.CurrentBGM)
 							{
 								this.Audio.PrepareBGM(audioStream);

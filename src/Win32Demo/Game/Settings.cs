@@ -102,8 +102,7 @@ namespace Miko2.Win32Demo.Game
 
                 // Read only after the CryptoStream is disposed, so the final padded block has been
                 // written.
-                byte[] encrypted = memoryStream.ToArray();
-                encodedScores = Convert.ToBase64String(encrypted);
+                encodedScores = Convert.ToBase64String(memoryStream.ToArray());
             }
 
             var rk = Registry.CurrentUser.OpenSubKey(RegistryPath, true);

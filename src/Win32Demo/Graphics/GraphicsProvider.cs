@@ -97,14 +97,12 @@ namespace Miko2.Win32Demo.Graphics
 
 			// VertexProcessingMode is set as a side effect of BuildPresentationParameters, so that
 			// call must come first. Multithreaded makes the runtime serialize calls on the device.
-			var finalVertexProcessingMode = VertexProcessingMode | CreateFlags.Multithreaded;
-
 			this.RenderDevice = new SharpDX.Direct3D9.Device(
 				this.Direct3D,
 				0,
 				deviceType,
 				mainWindow.Handle,
-				finalVertexProcessingMode,
+				VertexProcessingMode | CreateFlags.Multithreaded,
 				this.PresentationParameters);
 
 			this.SceneDrawer = new SceneDrawer(this.RenderDevice);

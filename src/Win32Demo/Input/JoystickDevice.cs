@@ -103,9 +103,8 @@ namespace Miko2.Win32Demo.Input
             int axes = 0;
             foreach (AxisMapping mapping in this.axisMapping)
             {
-                int axisID = mapping.AxisID;
                 float axisValue = 0;
-                switch (axisID)
+                switch (mapping.AxisID)
                 {
                     case 0:
                         axisValue = state.X;

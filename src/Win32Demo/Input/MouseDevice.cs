@@ -52,11 +52,9 @@ namespace Miko2.Win32Demo.Input
             // The axes hold the cursor's screen position in pixels, not DirectInput movement
             // deltas or game units.
             Point point = Cursor.Position;
-            float X = point.X;
-            float Y = point.Y;
 
-            this.AxisState[0] = X;
-            this.AxisState[1] = Y;
+            this.AxisState[0] = point.X;
+            this.AxisState[1] = point.Y;
 
             this.ButtonState[0] = state.Buttons[0];
             this.ButtonState[1] = state.Buttons[1];

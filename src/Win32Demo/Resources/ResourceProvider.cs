@@ -48,8 +48,7 @@ namespace Miko2.Win32Demo.Resources
 
             // The caller must dispose the returned stream, or the final padded block is never
             // written.
-            Stream outerStream = this.resourceList.GetEncryptionStream(innerStream, path);
-            return outerStream;
+            return this.resourceList.GetEncryptionStream(innerStream, path);
         }
 
         /// <summary>
